@@ -14,9 +14,10 @@ public class operationMySql
 
         /// <summary>
         /// Used only by the parameterless constructor; changing it after construction has no effect
-        /// on the connection already built.
+        /// on the connection already built. The appSettings key ConnectionString overrides the
+        /// default below.
         /// </summary>
-        public string ConnectionString = "Server=172.16.139.198;userid=root;password=<DB_PASSWORD>;Database=quaravio_courier;SslMode=None;";
+        public string ConnectionString = System.Configuration.ConfigurationManager.AppSettings["ConnectionString"] ?? "Server=172.16.139.198;userid=root;password=<DB_PASSWORD>;Database=quaravio_courier;SslMode=None;";
                            
     #region CONNECTION AND TRANSACTIONS
 
