@@ -32,7 +32,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
         for header, name in zip(HEADERS, FIELDS):
             if values[name]:
                 mail[header] = values[name]
-        mail.set_content(values["body"], subtype="html")
+        mail.set_content(values["body"], subtype="html", cte="8bit")
         name = "%d.eml" % time.time_ns()
         with open(os.path.join(self.server.outbox, name), "wb") as f:
             f.write(bytes(mail))
