@@ -17,7 +17,7 @@ fi
 mkdir -p "$run/outbox"
 
 if ! mariadb-admin --socket="$sock" ping >/dev/null 2>&1; then
-    [ -d "$run/mariadb/mysql" ] || mariadb-install-db --user=root --datadir="$run/mariadb" >"$run/mariadb-install.log"
+    [ -d "$run/mariadb/mysql" ] || mariadb-install-db --user=root --datadir="$run/mariadb" >"$run/mariadb-install.log" 2>&1
     setsid mariadbd --user=root --datadir="$run/mariadb" --socket="$sock" --pid-file="$run/mariadb.pid" \
         --bind-address=127.0.0.1 --port=13306 --skip-name-resolve --log-error="$run/mariadb.log" </dev/null >/dev/null 2>&1 &
     for i in $(seq 60); do mariadb-admin --socket="$sock" ping >/dev/null 2>&1 && break; sleep 1; done
