@@ -312,15 +312,16 @@ public class operationMySql
                 }
                 MySqlDataAdapter da = new MySqlDataAdapter(cmd);
 
-                // The procedure runs here once, then again inside Fill, so any side effect it has
-                // happens twice.
-                cmd.ExecuteNonQuery();
-
                 DataSet dset = new DataSet();
 
-                 // The last parameter, read after execution (normally an output value), names the
-                 // result table; an empty Param array makes the index -1 and throws.
-                 da.Fill(dset,cmd.Parameters[Param.Length - 1].Value.ToString());
+                 // The procedure runs once, inside Fill. The last parameter, read after execution
+                 // (normally an output value), then names the result tables as Fill(dset, name)
+                 // would; an empty Param array makes the index -1 and throws.
+                 da.Fill(dset);
+                 for (int i = 0; i < dset.Tables.Count; i++)
+                 {
+                     dset.Tables[i].TableName = cmd.Parameters[Param.Length - 1].Value.ToString() + (i == 0 ? "" : i.ToString());
+                 }
                  cmd.Dispose();
                 return dset;
         }

@@ -19,8 +19,8 @@ namespace CyraLix
              try
             {
                 #region CREATING COURIER MAIL
-                     // Fixed dates parsed with the current culture; a new year's holidays must be
-                     // added here or those days count as working days.
+                     // Fixed dates parsed with the invariant culture, whatever the machine's; a new
+                     // year's holidays must be added here or those days count as working days.
                      string[] strHoliday = { "26-Jan-2017", "13-Mar-2017", "15-Aug-2017", "30-Sep-2017",
                                             "02-Oct-2017", "19-Oct-2017", "04-Nov-2017", "25-Dec-2017"};
 
@@ -29,7 +29,7 @@ namespace CyraLix
                      {
                          // DateTime.Today has no time part, so the comparison matches on the date
                          // alone.
-                         if (DateTime.Today == DateTime.Parse(strHoliday[i].ToString()))
+                         if (DateTime.Today == DateTime.Parse(strHoliday[i].ToString(), System.Globalization.CultureInfo.InvariantCulture))
                          { flagHoliday = true; }
                      }
 

@@ -73,7 +73,9 @@ namespace CyraLix.Tests
             Exec(@"CREATE OR REPLACE PROCEDURE cyralix_test_clear()
                    DELETE FROM COURIER_DIV_DEPT_EMAIL WHERE TO_EMAIL LIKE '%@test.example'");
             Exec(@"CREATE OR REPLACE PROCEDURE cyralix_test_get(IN p_to VARCHAR(255), OUT p_table VARCHAR(64))
-                   BEGIN SET p_table = 'RULES'; SELECT TO_EMAIL FROM COURIER_DIV_DEPT_EMAIL WHERE TO_EMAIL = p_to; END");
+                   BEGIN SET p_table = 'RULES';
+                   UPDATE COURIER_DIV_DEPT_EMAIL SET DEPT_CODE = CONCAT(IFNULL(DEPT_CODE, ''), 'x') WHERE TO_EMAIL = p_to;
+                   SELECT TO_EMAIL, DEPT_CODE FROM COURIER_DIV_DEPT_EMAIL WHERE TO_EMAIL = p_to; END");
             try
             {
                 Assert.Equal(1, o.ProcedureExec("cyralix_test_add", new MySqlParameter("p_to", "a@test.example")));
@@ -86,6 +88,8 @@ namespace CyraLix.Tests
                 DataSet set = o.ProcGetDataSet("cyralix_test_get", new MySqlParameter("p_to", "a@test.example"),
                     new MySqlParameter("p_table", MySqlDbType.VarChar) { Direction = ParameterDirection.Output });
                 Assert.Equal("a@test.example", set.Tables["RULES"].Rows[0]["TO_EMAIL"]);
+                // Once by ProcGetData, once by ProcGetDataSet: the procedure runs once a call.
+                Assert.Equal("xx", set.Tables["RULES"].Rows[0]["DEPT_CODE"]);
                 Assert.Equal(1, o.ProcExecNoParam("cyralix_test_clear"));
                 Assert.Equal(0, Count());
             }
