@@ -29,7 +29,7 @@ namespace CyraLix
                      {
                          // DateTime.Today has no time part, so the comparison matches on the date
                          // alone.
-                         if (DateTime.Today == DateTime.Parse(strHoliday[i].ToString(), System.Globalization.CultureInfo.InvariantCulture))
+                         if (DateTime.Today == DateTime.Parse(strHoliday[i], System.Globalization.CultureInfo.InvariantCulture))
                          { flagHoliday = true; }
                      }
 
@@ -52,12 +52,10 @@ namespace CyraLix
                      if (flagHoliday == false && flagHoliday2 == false && flagHoliday3 == false)
                      {
                          operationMySql o = new operationMySql();
-                         string sql = "";
-
                          // PRINT_DATE IS NULL selects uncollected parcels. A blank or missing
                          // address becomes '-', so those rows are grouped together and then
                          // skipped when sending.
-                         sql = @"SELECT IID, To_char(ENTRY_DATE, 'DD-MON-YYYY HH:MI PM') ENTRY_DATE, RECEIVER_NAME , (CASE WHEN RECEIVER_Email='' OR RECEIVER_Email IS NULL THEN '-' ELSE RECEIVER_Email END) RECEIVER_Email, 
+                         string sql = @"SELECT IID, To_char(ENTRY_DATE, 'DD-MON-YYYY HH:MI PM') ENTRY_DATE, RECEIVER_NAME , (CASE WHEN RECEIVER_Email='' OR RECEIVER_Email IS NULL THEN '-' ELSE RECEIVER_Email END) RECEIVER_Email, 
                         DIV_DEPT, To_char(ACK_DATE, 'DD-MON-YYYY HH:MI PM') ACK_DATE,(CASE WHEN ACK_DATE IS NULL THEN 'Security Main Gate (Extn: 208)' else 'CRPO Mailing Room (Extn: 104)' END ) AVAILABLE_AT,
                         COURIER_NO, COURIER_Name , PRINT_DATE 
                         FROM COURIER_INCOMING_MASTER 
@@ -101,7 +99,7 @@ namespace CyraLix
              {
                 // A failure at any point stops the run; mails already sent are not undone, so
                 // recipients before the failure got theirs.
-                sendErrorMail(Application.ProductName.ToString() + "." + System.Reflection.MethodBase.GetCurrentMethod().Name.ToString(), ex.Message.ToString());
+                sendErrorMail(Application.ProductName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message);
                  Application.Exit();
              } 
         }
@@ -124,8 +122,7 @@ namespace CyraLix
                 // string.
                 DataRow[] dr = ds.Tables[0].Select("RECEIVER_Email='" + mailId.Replace("'", "''") + "'");
 
-                string msg = "";
-                msg = @"<html>
+                string msg = @"<html>
                                     <head></head>
                                     <body>
                                         <table cellpadding='3' cellspacing='0' style='font-size:11pt;font-family:Calibri;'>
@@ -184,17 +181,17 @@ namespace CyraLix
 
 
                 // The '-' bucket is consumed so the loop can end, but no mail is sent for it.
-                if (mailId.ToString().Trim() != "-")
+                if (mailId.Trim() != "-")
                 {
                     CyraLix.QUARAVIO_MailWebServices.Mail_WebServices mailObj = new CyraLix.QUARAVIO_MailWebServices.Mail_WebServices();
                     string mailFrom = "CRPO Mailing Room<mailroom@company.example>";
                     string mailReplyTo = "CRPO Mailing Room<mailroom@company.example>";
-                    string mailTo = mailId.ToString().ToLower().Trim();
+                    string mailTo = mailId.ToLower().Trim();
                     string mailCc = "";
                     string mailBcc = "";
                     // Both branches leave Bcc empty, so group and personal mails are sent the same
                     // way.
-                    if(flagGroup.ToString().ToUpper().Trim() == "GROUP"){
+                    if(flagGroup.ToUpper().Trim() == "GROUP"){
                        mailBcc = "";
                     }
                     string mailSubject = "Courier Delivery";
@@ -215,7 +212,7 @@ namespace CyraLix
             {
                 CyraLix.QUARAVIO_MailWebServices.Mail_WebServices mailObj = new CyraLix.QUARAVIO_MailWebServices.Mail_WebServices();
 
-                mailObj.MailSendReplyTo(Application.ProductName.ToString() + "<donotreply@company.example>", "admin@company.example",
+                mailObj.MailSendReplyTo(Application.ProductName + "<donotreply@company.example>", "admin@company.example",
                     "admin@company.example", "support@company.example", "", "Error: " + strMethodName, strErrorMessage);
             }
             catch { }
