@@ -34,22 +34,22 @@ namespace CyraLix
                      }
 
 
-                     bool flagHoliday2 = false;
+                     bool flagSecondSaturday = false;
                      // Days 8 to 14 always contain exactly one Saturday, which is the second
                      // Saturday of the month.
                      if (DateTime.Today.Day >= 8 && DateTime.Today.Day <= 14 && DateTime.Today.DayOfWeek == DayOfWeek.Saturday)
                      {
-                         flagHoliday2 = true;
+                         flagSecondSaturday = true;
                      }
 
-                    bool flagHoliday3 = false;
+                    bool flagSunday = false;
                     if (DateTime.Today.DayOfWeek == DayOfWeek.Sunday)
                     {
-                        flagHoliday3 = true;
+                        flagSunday = true;
                     }
 
                      // On any holiday nothing is read or sent and the program exits quietly.
-                     if (flagHoliday == false && flagHoliday2 == false && flagHoliday3 == false)
+                     if (flagHoliday == false && flagSecondSaturday == false && flagSunday == false)
                      {
                          operationMySql o = new operationMySql();
                          // PRINT_DATE IS NULL selects uncollected parcels. A blank or missing
