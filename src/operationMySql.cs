@@ -109,8 +109,7 @@ public class operationMySql
         /// <returns>Data Adapter</returns>
         public MySqlDataAdapter DaDsSet(string sqlstr)
         {
-                MySqlDataAdapter da = new MySqlDataAdapter(sqlstr, con);
-                return da;
+                return new MySqlDataAdapter(sqlstr, con);
         }
 
         /// <summary>
@@ -141,12 +140,11 @@ public class operationMySql
                 cmd = new MySqlCommand(sqlstr, con);
                 // The reader holds the connection busy until it is closed; any other command on
                 // this instance before then fails.
-                MySqlDataReader dtreader = cmd.ExecuteReader();
-                return dtreader;
+                return cmd.ExecuteReader();
         }
 
         /// <summary>
-        /// Executing query and CommandType.No1
+        /// Executing insert query.
         /// </summary>
         /// <param name="sqlstr">Query</param>
         /// <returns>No of Affected Row</returns>
@@ -166,7 +164,7 @@ public class operationMySql
         }
 
         /// <summary>
-        /// Executing query and CommandType.No2.
+        /// Executing update query.
         /// </summary>
         /// <param name="sqlstr">Query</param>
         /// <returns>No of Affected Row</returns>
@@ -184,7 +182,7 @@ public class operationMySql
         }
 
         /// <summary>
-        /// Executing query and CommandType.No3
+        /// Executing delete query.
         /// </summary>
         /// <param name="sqlstr">Query</param>
         /// <returns>No of Affected Row</returns>
