@@ -316,9 +316,10 @@ public class operationMySql
                  // (normally an output value), then names the result tables as Fill(dset, name)
                  // would; an empty Param array makes the index -1 and throws.
                  da.Fill(dset);
+                 string tablestr = cmd.Parameters[Param.Length - 1].Value.ToString();
                  for (int i = 0; i < dset.Tables.Count; i++)
                  {
-                     dset.Tables[i].TableName = cmd.Parameters[Param.Length - 1].Value.ToString() + (i == 0 ? "" : i.ToString());
+                     dset.Tables[i].TableName = tablestr + (i == 0 ? "" : i.ToString());
                  }
                  cmd.Dispose();
                 return dset;
